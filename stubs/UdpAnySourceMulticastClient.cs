@@ -1,14 +1,16 @@
 // Stand-in for the Silverlight runtime's UdpAnySourceMulticastClient, which neither .NET Framework
 // nor Mono has. It does real UDP on a socket, kept on loopback: membership and outgoing multicast
-// use 127.0.0.1, so the group never reaches beyond this machine.
+// use 127.0.0.1, so the group never reaches beyond this machine. As the runtime's client does, it
+// refuses to receive before the join has completed.
 using System.Threading.Tasks;
 
 namespace System.Net.Sockets
 {
-    public class UdpAnySourceMulticastClient
+    public class UdpAnySourceMulticastClient : IDisposable
     {
         private readonly Socket _socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
         private readonly IPEndPoint _group;
+        private volatile bool _joined;
 
         public UdpAnySourceMulticastClient(IPAddress groupAddress, int localPort)
         {
@@ -31,10 +33,12 @@ namespace System.Net.Sockets
         public void EndJoinGroup(IAsyncResult result)
         {
             ((Task)result).GetAwaiter().GetResult();
+            _joined = true;
         }
 
         public IAsyncResult BeginReceiveFromGroup(byte[] buffer, int offset, int count, AsyncCallback callback, object state)
         {
+            if (!_joined) throw new InvalidOperationException("The multicast group has not been joined.");
             EndPoint source = new IPEndPoint(IPAddress.Any, 0);
             return _socket.BeginReceiveFrom(buffer, offset, count, SocketFlags.None, ref source, callback, state);
         }
@@ -55,6 +59,12 @@ namespace System.Net.Sockets
         public void EndSendToGroup(IAsyncResult result)
         {
             _socket.EndSendTo(result);
+        }
+
+        // Closing the socket leaves the group.
+        public void Dispose()
+        {
+            _socket.Close();
         }
     }
 }

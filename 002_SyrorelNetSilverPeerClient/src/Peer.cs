@@ -57,28 +57,30 @@ namespace Syrorel.Net.SilverPeer.Client
             ClientState = ClientStatesEnum.Opening;
 
             // The join completes later, on its callback; Open returns while the state is still
-            // Opening.
+            // Opening, and receiving starts once the join has completed.
             _openResult = _channel.BeginJoinGroup(result => 
                                                       {
                                                           _channel.EndJoinGroup(result);
                                                           ClientState = ClientStatesEnum.Opened;
+                                                          Receive();
                                                       }, null);
-            // Receiving starts right away rather than waiting for the join to complete.
-            Receive();
         }
 
         public void Close()
         {
-            // Close only changes the state; the group is not left and the channel stays as it was.
+            // The channel is disposed, which leaves the group; Open builds a new one.
             ClientState = ClientStatesEnum.Closed;
+            if (_channel != null) _channel.Dispose();
+            _channel = null;
         }
 
 
         private void Receive()
         {
             // A new buffer is made for every receive, so the array handed to handlers is not
-            // overwritten by the next message; only the first Size bytes are valid.
-            var receiveBuffer = new byte[1024];
+            // overwritten by the next message; only the first Size bytes are valid. It holds the
+            // largest UDP datagram, so no message is cut short.
+            var receiveBuffer = new byte[65536];
 
             _channel.BeginReceiveFromGroup(receiveBuffer, 0, receiveBuffer.Length, r =>
                                                                                    {
